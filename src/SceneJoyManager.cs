@@ -376,7 +376,7 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
 
     void onScrollerEvent(KineticFlow.KineticFlowEvent evt, int index) {
         // Only these two flow events refresh the caption for the newly current card.
-        if (evt == KineticFlow.KineticFlowEvent.KINETIC_FLOW_ACTIVATE || evt == KineticFlow.KineticFlowEvent.KINETIC_FLOW_PREVIOUS) {
+        if (evt == KineticFlow.KineticFlowEvent.KINETIC_FLOW_NEXT || evt == KineticFlow.KineticFlowEvent.KINETIC_FLOW_PREVIOUS) {
             showNativeUI(true);
         }
 
