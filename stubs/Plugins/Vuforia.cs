@@ -105,6 +105,7 @@ namespace Vuforia
 		{
 			mDetection = detectionRegion;
 			mTracking = trackingRegion;
+			Debug.Log("TextTracker region of interest: detection " + detectionRegion + ", tracking " + trackingRegion);
 			return true;
 		}
 		public bool GetRegionOfInterest(out Rect detectionRegion, out Rect trackingRegion)

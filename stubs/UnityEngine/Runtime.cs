@@ -93,7 +93,14 @@ namespace UnityEngine
 		public static ScreenOrientation orientation
 		{
 			get { return sOrientation; }
-			set { sOrientation = value; Host.Device("orientation " + value); }
+			set
+			{
+				// A device turned to landscape reports its longer side as the width, and the other way round.
+				bool landscape = value == ScreenOrientation.LandscapeLeft || value == ScreenOrientation.LandscapeRight;
+				if (landscape != (width > height)) { int w = width; width = height; height = w; }
+				sOrientation = value;
+				Host.Device("orientation " + value);
+			}
 		}
 	}
 
