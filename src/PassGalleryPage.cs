@@ -341,8 +341,8 @@ public class PassGalleryPage : MonoBehaviour, IPage {
 			showFloatConfig["content"]["body"] = string.Empty;
 			UnityNativeInterop.Instance.ShowNativeView(showFloatConfig);
 
-            // Unsubscribed on every hide; repeated shows without a hide add the handler more than
-            // once.
+            // Removed before it is added, so repeated shows without a hide keep one subscription.
+            UnityNativeInterop.OnNativeViewResult -= onSelectBtn;
             UnityNativeInterop.OnNativeViewResult += onSelectBtn;
             UnityNativeInterop.Instance.ShowNativeView(showSelectButtonConfig);
         }

@@ -70,6 +70,10 @@ public class JoyClipPage : MonoBehaviour, IPage {
                 }
             };
             UnityNativeInterop.Instance.ShowActivityIndicator(true);
+            // A lookup that already failed left a null path, so the error is reported at once.
+            if (_m.mediaAssetPaths.ContainsKey(ClipName)) {
+                _m.mediaAssetTempActions[ClipName](false);
+            }
 
         } else {
             // While tracking is lost, playback is deferred as JOY_SHOULD_START and Resume starts
@@ -125,24 +129,30 @@ public class JoyClipPage : MonoBehaviour, IPage {
 
 
     /// <summary>
-    /// OnReady and OnEnd are subscribed with += on every call and never removed, so each later clip
-    /// run adds another pair of handlers.
+    /// OnReady and OnEnd are removed before they are added, so each clip run has one pair of
+    /// handlers.
     /// </summary>
     private void startBall() {
-        mMediaPlayer.OnReady += delegate() {
-            mMediaPlayer.Play();
-            mVideoPlane.enabled = true;
-            UnityNativeInterop.Instance.ShowActivityIndicator(false);
-        };
-        mMediaPlayer.OnEnd += delegate() {
-            mState = IntroPageState.JOY_ENDED;
-            _m.onJoyClipEnded();
-        };
+        mMediaPlayer.OnReady -= onClipReady;
+        mMediaPlayer.OnReady += onClipReady;
+        mMediaPlayer.OnEnd -= onClipEnd;
+        mMediaPlayer.OnEnd += onClipEnd;
         // Requires the path for ClipName to be present; Activate only calls this after checking
         // the dictionary.
         mMediaPlayer.Load(_m.mediaAssetPaths[ClipName]);
         mMediaPlayer.Play();
         mState = IntroPageState.JOY_PLAYING;
+    }
+
+    private void onClipReady() {
+        mMediaPlayer.Play();
+        mVideoPlane.enabled = true;
+        UnityNativeInterop.Instance.ShowActivityIndicator(false);
+    }
+
+    private void onClipEnd() {
+        mState = IntroPageState.JOY_ENDED;
+        _m.onJoyClipEnded();
     }
 
 }
@@ -394,8 +404,8 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
             showFloatConfig["content"]["body"] = jt.body;
             UnityNativeInterop.Instance.ShowNativeView(showFloatConfig);
 
-            // Subscribed on every show; the hide branch removes one subscription per call, so
-            // repeated shows without a hide leave duplicates.
+            // Removed before it is added, so repeated shows without a hide keep one subscription.
+            UnityNativeInterop.OnNativeViewResult -= onSelectBtn;
             UnityNativeInterop.OnNativeViewResult += onSelectBtn;
             UnityNativeInterop.Instance.ShowNativeView(showSelectButtonConfig);
         }
@@ -546,12 +556,10 @@ public class SceneJoyManager : IScene, ITrackableEventHandler {
         // load the video assets
         foreach (JoyTalent jt in joyTalents) {
             string assetPath = jt.uri;
-            // Keyed by the raw uri, which JoyClipPage uses as ClipName. A failed lookup stores no
-            // path but still fires any waiting callback with false.
+            // Keyed by the raw uri, which JoyClipPage uses as ClipName. A failed lookup stores a
+            // null path and fires any waiting callback with false.
             MAManager.Instance.GetMovieAssetFullPath(assetPath, delegate(bool success, string fullpath) {
-                if (success && fullpath != null) {
-                    mediaAssetPaths[assetPath] = fullpath;
-                }
+                mediaAssetPaths[assetPath] = (success && fullpath != null) ? fullpath : null;
                 if (mediaAssetTempActions.ContainsKey(assetPath) && mediaAssetTempActions[assetPath] != null) {
                     mediaAssetTempActions[assetPath].Invoke(success && fullpath != null);
                     mediaAssetTempActions[assetPath] = null;

@@ -133,9 +133,8 @@ public class SceneTrophyManager: IScene, ITrackableEventHandler
 	
 	void onHotspotsTap(GameObject go)
 	{
-		mInstructionController.SetInstructionState(InstructionController.State.INSTRUCTIONS_NONE);
-		// Instructions pause while content is open and resume in onContentEnd when the native view
-		// reports a result.
+		// Instructions pause (hidden, their state kept) while content is open and resume in
+		// onContentEnd when the native view reports a result.
 		mInstructionController.Pause();
 
 		TrophyHotspotInfo hotspotInfo = go.GetComponent<TrophyHotspotInfo>();
