@@ -9,6 +9,10 @@ public class InternetChecker : MonoBehaviour {
     /// Starting above the two-second threshold makes the first check run on the first frame.
     /// </summary>
     private float m_CheckTimer = 5.0f;
+    /// <summary>
+    /// The address each check asks; set in the inspector to point the check at another server.
+    /// </summary>
+    public string pingUrl = "https://www.google.com";
     private bool stopCheck = false;
 
     void Update()
@@ -30,13 +34,13 @@ public class InternetChecker : MonoBehaviour {
         StartCoroutine(PingGOOGLE());
     }
 
-    // Check that google.com answers within two seconds.
+    // Check that pingUrl answers within two seconds.
     // If not, notify the native side that there is no internet connection
     private IEnumerator PingGOOGLE()
     {
         // The random query value varies the address so a cached answer is less likely to be
         // reused.
-        WWW pingStuff = new WWW("https://www.google.com?t="+UnityEngine.Random.Range(0,100000));
+        WWW pingStuff = new WWW(pingUrl + "?t="+UnityEngine.Random.Range(0,100000));
         float timer=0.0f;
         // Waits at most two seconds; when the loop ends, timer shows whether the request finished
         // or timed out.
