@@ -106,7 +106,7 @@ static class Program
 				Host.Tap(F(a[0]), F(a[1]));
 				break;
 			case "swipe":
-				Host.Swipe(F(a[0]), F(a[1]), F(a[2]), F(a[3]));
+				Host.Swipe(F(a[0]), F(a[1]), F(a[2]), F(a[3]), a.Length > 4 ? int.Parse(a[4]) : 10);
 				break;
 			case "track":
 				TrackableBehaviour target = UnityEngine.Object.FindObjectOfType<TrackableBehaviour>();

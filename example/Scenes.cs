@@ -56,7 +56,7 @@ public static class Scenes
 		return Add<KineticFlow>(name);
 	}
 
-	static void Shirts()
+	public static void Shirts()
 	{
 		Add<Camera>("ShirtsCamera").tag = "MainCamera";
 		GameObject.Find("ShirtsCamera").AddComponent<SimpleGyroController>();
@@ -71,7 +71,7 @@ public static class Scenes
 		Add<SceneShirtsManager>("SceneManager").WhiteProxy = new TextAsset("white proxy texture");
 	}
 
-	static void Trophy()
+	public static void Trophy()
 	{
 		MainCamera();
 		Add<InputProvider>("InputProvider");
@@ -90,7 +90,7 @@ public static class Scenes
 		manager.AddComponent<SceneTrophyManager>();
 	}
 
-	static void Pass()
+	public static void Pass()
 	{
 		MainCamera();
 		Add<InputProvider>("InputProvider");
@@ -121,7 +121,7 @@ public static class Scenes
 		Add<ScenePassManager>("SceneManager");
 	}
 
-	static void Joy()
+	public static void Joy()
 	{
 		MainCamera();
 		Add<InputProvider>("InputProvider");
@@ -137,7 +137,7 @@ public static class Scenes
 		Add<SceneJoyManager>("SceneManager");
 	}
 
-	static void Shoot()
+	public static void Shoot()
 	{
 		MainCamera();
 		Transform target = Add<TrackableBehaviour>("ARTargetRoot").transform;
@@ -164,7 +164,7 @@ public static class Scenes
 		Add<SceneShootManager>("SceneManager");
 	}
 
-	static void Seat()
+	public static void Seat()
 	{
 		Add<VuforiaBehaviour>("ARCamera").tag = "MainCamera";
 		Add<TextRecoBehaviour>("TextRecognition");

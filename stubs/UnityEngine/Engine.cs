@@ -404,12 +404,13 @@ namespace UnityEngine
 				if (realtime && rest > 0) Thread.Sleep(rest);
 			}
 		}
-		/// <summary>Runs frames until the condition holds or the game time runs out; gives I/O a moment each frame.</summary>
+		/// <summary>Runs frames until the condition holds, or both the game time and three real seconds run out; gives I/O a moment each frame.</summary>
 		public static bool RunUntil(Func<bool> condition, float maxSeconds = 10f)
 		{
 			float end = Time.time + maxSeconds;
+			long realEnd = Engine.sClock.ElapsedMilliseconds + 3000;
 			while (!condition()) {
-				if (Time.time >= end) return false;
+				if (Time.time >= end && Engine.sClock.ElapsedMilliseconds >= realEnd) return false;
 				Engine.Frame();
 				Thread.Sleep(1);
 			}

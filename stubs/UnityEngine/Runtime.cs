@@ -188,6 +188,9 @@ namespace UnityEngine
 	public class WWW : IDisposable
 	{
 		static readonly HttpClient sClient = new HttpClient();
+		// Downloads run on pool threads, as Unity runs them on threads of its own; enough of them
+		// are kept ready that blocking reads do not wait for the pool to grow.
+		static WWW() { System.Threading.ThreadPool.SetMinThreads(32, 32); }
 		volatile bool mDone;
 		byte[] mBytes = new byte[0];
 		string mError;
