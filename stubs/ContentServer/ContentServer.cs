@@ -64,6 +64,7 @@ public class ContentServer : IDisposable
 
 	public void Dispose()
 	{
+		if (!mListener.IsListening) return;
 		mListener.Stop();
 		mListener.Close();
 	}
