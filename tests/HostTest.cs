@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using uninterop;
@@ -37,7 +36,7 @@ public abstract class HostTest : IDisposable
 		Host.ErrorCount = 0;
 	}
 
-	public virtual void Dispose() { if (System.Environment.GetEnvironmentVariable("TEST_LOG") != null) System.IO.File.AppendAllLines("/tmp/testlog.txt", new[] { "==== " + GetType().Name }.Concat(Lines)); Host.Reset(); }
+	public virtual void Dispose() { Host.Reset(); }
 
 	static FieldInfo StaticEvent(Type type, string name) { return type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic); }
 
