@@ -90,17 +90,23 @@ public static class Scenes
 		manager.AddComponent<SceneTrophyManager>();
 	}
 
-	public static void Pass()
+	/// <summary>What the pass and joy scenes share: camera, input, AR target, help icons and the video plane.</summary>
+	static void VideoScene()
 	{
 		MainCamera();
 		Add<InputProvider>("InputProvider");
 		Add<TrackableBehaviour>("ARTargetRoot");
 		Make("Crosshair");
-		Make("SwipeUpHelpIcon");
 		Make("SwipeLeftRightHelpIcon");
 		GameObject video = Make("VideoPlane");
 		video.AddComponent<Renderer>();
 		video.AddComponent<MediaPlayerCtrl>();
+	}
+
+	public static void Pass()
+	{
+		VideoScene();
+		Make("SwipeUpHelpIcon");
 		Add<SwipeRecognizer>("FingerGestures");
 		Camera footballCamera = Add<Camera>("FootballCamera");
 		Add<CamSpaceAlign>("FootballSSCtrl");
@@ -123,14 +129,7 @@ public static class Scenes
 
 	public static void Joy()
 	{
-		MainCamera();
-		Add<InputProvider>("InputProvider");
-		Add<TrackableBehaviour>("ARTargetRoot");
-		Make("Crosshair");
-		Make("SwipeLeftRightHelpIcon");
-		GameObject video = Make("VideoPlane");
-		video.AddComponent<Renderer>();
-		video.AddComponent<MediaPlayerCtrl>();
+		VideoScene();
 		Gallery("JoyGallery");
 		Add<JoyClipPage>("JoyClipPage");
 		Add<JoyGalleryPage>("JoyGalleryPage").joyCardPrefab = CardPrefab("JoyCard");

@@ -6,6 +6,7 @@
  * when the interop wakes.
  */
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using SimpleJSON;
@@ -52,22 +53,18 @@ namespace uninterop
 			}
 		}
 
+		/// <summary>
+		/// Each public static string field takes the settings value under its own name.
+		/// </summary>
 		private static void loadSettings()
 		{
 			TextAsset settings = Resources.Load(mSettingsResource) as TextAsset;
 			JSONNode root = JSONNode.Parse(settings.text);
-			S3Bucket = root["S3Bucket"];
-			baseRGBAAssetUrl = root["baseRGBAAssetUrl"];
-			baseShirtTextureUrl = root["baseShirtTextureUrl"];
-			baseVideoUrl = root["baseVideoUrl"];
-			basePicUrl = root["basePicUrl"];
-			baseAudioUrl = root["baseAudioUrl"];
-			baseAssetBundleUrl = root["baseAssetBundleUrl"];
-			videoFolderInS3Bucket = root["videoFolderInS3Bucket"];
-			pictureFolderInS3Bucket = root["pictureFolderInS3Bucket"];
-			audioFolderInS3Bucket = root["audioFolderInS3Bucket"];
-			sceneDataLocalDir = root["sceneDataLocalDir"];
-			textureLocalDir = root["textureLocalDir"];
+			foreach (FieldInfo field in typeof(UnityNativeInterop).GetFields(BindingFlags.Public | BindingFlags.Static)) {
+				if (field.FieldType == typeof(string) && root[field.Name] != null) {
+					field.SetValue(null, (string)root[field.Name]);
+				}
+			}
 		}
 
 		/* Scene life cycle */
