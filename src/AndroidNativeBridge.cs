@@ -42,8 +42,8 @@ public class AndroidNativeBridge : INativeBridge {
 
 	void ConnectToActivity() {
 		if (mPlayerActivity == null) {
-			// On failure mPlayerActivity stays null, so the next call's Call throws
-			// NullReferenceException, which the AndroidJavaException catch does not handle.
+			// On failure mPlayerActivity stays null, and each call reports false until a later
+			// lookup succeeds.
 			try {
 				using (AndroidJavaClass playerActivityClass = new AndroidJavaClass (mPlayerActivityClass)) {
 					mPlayerActivity = playerActivityClass.CallStatic<AndroidJavaObject> ("getActivity");
@@ -55,13 +55,18 @@ public class AndroidNativeBridge : INativeBridge {
 
 			// Runs once the activity reference is set, so onUnityInit precedes the first real
 			// call; it recurses through CallActivityMethod with the reference already set.
-			CallActivityMethod("onUnityInit", unityMessageTarget);
+			if (mPlayerActivity != null) {
+				CallActivityMethod("onUnityInit", unityMessageTarget);
+			}
 		}
 	}
 
 	bool CallActivityMethod(string name, params object[] args) {
 		try {
 			ConnectToActivity();
+			if (mPlayerActivity == null) {
+				return false;
+			}
 			mPlayerActivity.Call(name, args);
 
 			return true;
@@ -75,6 +80,9 @@ public class AndroidNativeBridge : INativeBridge {
 	bool CallActivityMethod<T>(ref T result, string name, params object[] args) {
 		try {
 			ConnectToActivity();
+			if (mPlayerActivity == null) {
+				return false;
+			}
 			result = mPlayerActivity.Call<T>(name, args);
 
 			return true;

@@ -48,6 +48,11 @@ public class LoadableTexture : DynamicLoader.ILoadable {
 			} else {
 				mTargetRenderer.material.mainTexture = mTextureCache.GetTexture();
 				if (mTargetRenderer.material.mainTexture != null) {
+					// A preload still running is stopped, so only this download holds mIsDownloading
+					// and Unload can stop it.
+					if (mIsDownloading && mCurrentCoroutine != null) {
+						mTargetBehavior.StopCoroutine(mCurrentCoroutine);
+					}
 					mCurrentCoroutine = mTargetBehavior.StartCoroutine (downloadTexture (true));
 				} else {
 					Debug.LogWarning("Request on full texture cache " + uuid);

@@ -9,9 +9,9 @@ public class SubtitlePlayer {
     public SubtitleTrack mSubtitleTrack { get; private set; }
 
     public string GetCurrentText(long elapsedMilliseconds) {
-        // Moves on only after the current cue was shown and its end has passed, so cues play in
-        // list order.
-        if (currentText != null && elapsedMilliseconds > mSubtitleTrack.Lines[lineIndex].EndMillisec) {
+        // Moves on once the current cue's end has passed, shown or not, so cues play in list order
+        // and a jump past a whole cue does not hold back the later ones.
+        if (lineIndex < lineCount && elapsedMilliseconds > mSubtitleTrack.Lines[lineIndex].EndMillisec) {
             currentText = null;
             lineIndex++;
         }

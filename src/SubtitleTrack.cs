@@ -19,14 +19,13 @@ public class SubtitleTrack {
 
         Encoding encoding = Encoding.UTF8;
 
-        // Blocks are split on the platform newline, so a file whose line endings differ yields no
-        // blocks.
-        string text = File.ReadAllText(fullpath.Replace("file://", string.Empty), encoding);
-        string[] blocks = text.Split(new string[] { System.Environment.NewLine + System.Environment.NewLine }, System.StringSplitOptions.RemoveEmptyEntries);
+        // Windows line endings become "\n" first, so a file splits into blocks on any platform.
+        string text = File.ReadAllText(fullpath.Replace("file://", string.Empty), encoding).Replace("\r\n", "\n");
+        string[] blocks = text.Split(new string[] { "\n\n" }, System.StringSplitOptions.RemoveEmptyEntries);
 
         foreach (string block in blocks) {
 
-            string[] lines = block.Split(new string[] { System.Environment.NewLine }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = block.Split(new string[] { "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
 
             // A cue needs an index line, a time line and at least one text line.
             if (lines.Length < 3)
@@ -70,11 +69,12 @@ public class SubtitleTrack {
     }
 
     /// <summary>
-    /// Expects fixed positions "hh:mm:ss,ttt"; a shorter string throws from Substring rather than
-    /// returning false.
+    /// Expects fixed positions "hh:mm:ss,ttt"; a shorter string returns false.
     /// </summary>
     static bool TryParseMilliseconds(string s, out long t) { // hh:mm:ss,ttt
         t = 0;
+        if (s.Length < 12)
+            return false;
 
         string strHours = s.Substring(0, 2);
         string strMinutes = s.Substring(3, 2);

@@ -13,21 +13,29 @@ public class BehaviourTests : HostTest
 	[Fact]
 	public void SubtitlesParseSkipMalformedBlocksAndPlayInOrder()
 	{
-		string n = Environment.NewLine, path = Path.Combine(DataDir, "clip.srt");
-		File.WriteAllText(path, string.Join(n + n, new[] {
-			"2" + n + "00:00:03,000 --> 00:00:04,500" + n + "Second",
-			"x" + n + "00:00:05,000 --> 00:00:06,000" + n + "bad index",
-			"3" + n + "00:00:07,000 -> 00:00:08,000" + n + "bad arrow",
-			"4" + n + "aa:00:09,000 --> 00:00:10,000" + n + "bad time",
-			"5" + n + "00:00:11,000 --> 00:00:12,000",
-			"1" + n + "00:00:01,000 --> 00:00:02,000" + n + "First" + n + "line two" }));
+		// Written with Windows line endings, as subtitle files usually are.
+		string n = Environment.NewLine, r = "\r\n", path = Path.Combine(DataDir, "clip.srt");
+		File.WriteAllText(path, string.Join(r + r, new[] {
+			"2" + r + "00:00:03,000 --> 00:00:04,500" + r + "Second",
+			"x" + r + "00:00:05,000 --> 00:00:06,000" + r + "bad index",
+			"3" + r + "00:00:07,000 -> 00:00:08,000" + r + "bad arrow",
+			"4" + r + "aa:00:09,000 --> 00:00:10,000" + r + "bad time",
+			"6" + r + "00:09 --> 00:00:10,000" + r + "short time",
+			"5" + r + "00:00:11,000 --> 00:00:12,000",
+			"7" + r + "00:00:14,000 --> 00:00:15,000" + r + "Third",
+			"1" + r + "00:00:01,000 --> 00:00:02,000" + r + "First" + r + "line two" }));
 		SubtitleTrack track = SubtitleTrack.ParseSubtitleFile("file://" + path, SystemLanguage.English);
-		Assert.Equal(new[] { 1, 2 }, track.Lines.ConvertAll(l => l.LineNumber));
+		Assert.Equal(new[] { 1, 2, 7 }, track.Lines.ConvertAll(l => l.LineNumber));
 		Assert.Equal(4500, track.Lines[1].EndMillisec);
 		SubtitlePlayer player = new SubtitlePlayer(track);
 		List<string> shown = new List<string>();
 		foreach (long ms in new long[] { 1000, 1500, 2500, 3500, 4500, 5000 }) shown.Add(player.GetCurrentText(ms));
 		Assert.Equal(new[] { null, "First" + n + "line two" + n, null, "Second" + n, "Second" + n, null }, shown);
+		// A jump past a whole cue's window does not hold back the cues after it.
+		player.Reset();
+		shown.Clear();
+		foreach (long ms in new long[] { 1500, 5000, 14500, 16000, 17000 }) shown.Add(player.GetCurrentText(ms));
+		Assert.Equal(new[] { "First" + n + "line two" + n, null, "Third" + n, null, null }, shown);
 	}
 
 	[Fact]

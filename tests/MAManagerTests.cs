@@ -82,6 +82,28 @@ public class MAManagerTests : HostTest
 	}
 
 	[Fact]
+	public void ChangedFileWhoseDownloadFailsIsCheckedAgainNextTime()
+	{
+		Get("a.mp4");
+		File.WriteAllText(Path.Combine(mRoot, "a.mp4"), "1000\nsecond");
+		mServer.OnRequest = line => { if (line.StartsWith("HEAD")) File.Delete(Path.Combine(mRoot, "a.mp4")); };
+		Start();
+		Assert.Equal(new[] { "a.mp4 False " }, Get("a.mp4"));
+		mServer.OnRequest = null;
+		File.WriteAllText(Path.Combine(mRoot, "a.mp4"), "1000\nsecond");
+		Start();
+		Assert.Equal(new[] { "a.mp4 True file://" + Local("a.mp4") }, Get("a.mp4"));
+		Assert.Equal("1000\nsecond", File.ReadAllText(Local("a.mp4")));
+	}
+
+	[Fact]
+	public void FailingMetadataWriteStillAnswersAndMovesOn()
+	{
+		Directory.CreateDirectory(Local("a.mp4.txt"));
+		Assert.Equal(new[] { "a.mp4 True file://" + Local("a.mp4"), "b.mp4 True file://" + Local("b.mp4") }, Get("a.mp4", "b.mp4"));
+	}
+
+	[Fact]
 	public void OfflineAnswersWithTheCopyOrFails()
 	{
 		Get("a.mp4");

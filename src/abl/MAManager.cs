@@ -116,7 +116,10 @@ namespace abl
         {
             mRequestQueue.Clear();
             mIsExecutingRequest = false;
-            _mainThreadCallbacks.Clear();
+            lock (_mainThreadCallbackLock)
+            {
+                _mainThreadCallbacks.Clear();
+            }
             mHasStarted = true;
            
 
@@ -134,7 +137,10 @@ namespace abl
 
             mHasStarted = false;
 
-            _mainThreadCallbacks.Clear();
+            lock (_mainThreadCallbackLock)
+            {
+                _mainThreadCallbacks.Clear();
+            }
         }
 
 
@@ -284,9 +290,8 @@ namespace abl
                     {
                         try
                         {
-                            //GetResponse throws a WebException for 400 and 500 status codes
-                            client.EndGetResponse(h);
-                            using (HttpWebResponse response = (HttpWebResponse)client.GetResponse())
+                            //EndGetResponse throws a WebException for 400 and 500 status codes
+                            using (HttpWebResponse response = (HttpWebResponse)client.EndGetResponse(h))
                             {
                                 // Only a 200 reply that carries an ETag updates the metadata. For
                                 // any other outcome, including an exception, the flags keep the
@@ -305,8 +310,8 @@ namespace abl
                                         else
                                         {
                                             // Example: the cached tag is "a1" and the server sends
-                                            // "b2", so the asset is marked stale and "b2" is
-                                            // written before the download starts.
+                                            // "b2", so the asset is marked stale; "b2" is written
+                                            // only once its download succeeds.
                                             if (cachedMetadata.etag != etag)
                                             {
                                                 metadataIsNew = true;
@@ -314,9 +319,6 @@ namespace abl
                                             cachedMetadata.etag = etag;
                                             cachedMetadata.assetname = assetname;
                                         }
-                                        // The tag is stored as soon as it is known, before any
-                                        // download is attempted.
-                                        MAMetadata.WriteMetadataForCachedMediaAsset(cachedMetadata);
                                     }
                                 }
                             }
@@ -335,6 +337,12 @@ namespace abl
                                     Debug.Log(sr.ReadToEnd());
                                 }
                             }
+                        }
+                        catch (Exception e)
+                        {
+                            // Any other failure is treated the same way, so the request still
+                            // calls back and the queue moves on.
+                            Debug.LogError(e.ToString());
                         }
 
 
@@ -378,7 +386,7 @@ namespace abl
                                     MAReference maRef = new MAReference(cachedMetadata.assetname, url, fullLocalPath);
                                     // Recorded so later requests for this name return at the
                                     // dictionary check without a HEAD request.
-                                    mMAReferences.Add(cachedMetadata.assetname, maRef);
+                                    mMAReferences[cachedMetadata.assetname] = maRef;
                                     callback(true, mMAReferences[cachedMetadata.assetname].fullLocalPath);
 
                                 });
@@ -413,8 +421,8 @@ namespace abl
 
         /// <summary>
         /// Runs on the main thread. On success it replaces any existing file with the downloaded
-        /// bytes, records the path and calls back. On a download error the existing file and the
-        /// dictionary are left untouched.
+        /// bytes, records the path, calls back and stores the new tag. On a download error the
+        /// existing file, its stored tag and the dictionary are left untouched.
         /// </summary>
         private IEnumerator downloadAssetBundleCoroutine(MAMetadata maMeta, string url, Action<bool, string> callback)
         {
@@ -438,8 +446,11 @@ namespace abl
 					System.IO.File.WriteAllBytes(fullLocalPath, www.bytes);
 					
 					MAReference maRef = new MAReference(maMeta.assetname, url, fullLocalPath);
-					mMAReferences.Add(maMeta.assetname, maRef);
+					mMAReferences[maMeta.assetname] = maRef;
 					callback(true, mMAReferences[maMeta.assetname].fullLocalPath);
+					// The tag is stored only with its file on disk, so a failed download leaves the
+					// old tag and the next check downloads again.
+					MAMetadata.WriteMetadataForCachedMediaAsset(maMeta);
 
                 }
                 www.Dispose();
