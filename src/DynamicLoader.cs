@@ -47,7 +47,7 @@ public class DynamicLoader {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return uuid.GetHashCode();
 		}
 
 		public override string ToString ()
@@ -108,14 +108,13 @@ public class DynamicLoader {
 	private int mShowActivityIndicatorWhenLoadingMoreThan = 10;
 
 	/// <summary>
-	/// Pending unloads run first. The window ends empty, so later AddToLoadQueue calls fill it
-	/// again from zero.
+	/// Pending unloads run first, then every item in the window is queued for loading. The items
+	/// stay in the window, so later admissions still evict them.
 	/// </summary>
 	public void FillLoadQueue() {
 		UnLoadImmediate();
 		mLoadRequests.Clear();
-		while (mQueue.Count > 0) {
-			ILoadable index = mQueue.Dequeue();
+		foreach (ILoadable index in mQueue) {
 			mLoadRequests.Enqueue(index);
 		}
 	}

@@ -1,8 +1,8 @@
 /*
  * Reads single-finger touches each frame and passes down, move and up events, along with the
  * gesture's positions, to listeners in the order they registered. Removals are queued and applied
- * at the next Update or Add/Remove call, so a listener can unsubscribe from inside a callback
- * without altering a list that is being iterated.
+ * at the next Update or Add/Remove call, and each dispatch walks a copy of its list, so a listener
+ * can subscribe or unsubscribe from inside a callback without altering a list being iterated.
  */
 using System;
 using UnityEngine;
@@ -185,7 +185,7 @@ public class InputProvider : MonoBehaviour {
 		onMovePreviousPosition = pos;
 
 		// The first listener that returns true consumes the event, and later ones never see it.
-		foreach (Func<Vector2 , bool> l in mDownEventListeners) {
+		foreach (Func<Vector2 , bool> l in mDownEventListeners.ToArray()) {
 			if (l.Invoke (pos)) {
 				break;
 			}
@@ -197,7 +197,7 @@ public class InputProvider : MonoBehaviour {
 		onMovePreviousPosition = onMoveCurrentPosition;
 		onMoveCurrentPosition = pos;
 
-		foreach (Func<Vector2 , bool> l in mMoveEventListeners) {
+		foreach (Func<Vector2 , bool> l in mMoveEventListeners.ToArray()) {
 			if (l.Invoke (pos)) {
 				break;
 			}
@@ -208,7 +208,7 @@ public class InputProvider : MonoBehaviour {
 	{
 		mPressed = false;
 
-		foreach (Func<bool> l in mUpEventListeners) {
+		foreach (Func<bool> l in mUpEventListeners.ToArray()) {
 			if (l.Invoke ()) {
 				break;
 			}

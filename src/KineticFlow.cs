@@ -178,8 +178,8 @@ public class KineticFlow : MonoBehaviour {
 	void onUp() {
 		pressed = false;
 
-		// Over 30% of the width commits a page change; 5% to 30% snaps back; under 5% is treated
-		// as a tap and nothing moves.
+		// Over 30% of the width commits a page change; any shorter drag snaps back; a tap that did
+		// not move leaves everything as it is.
 		if (Mathf.Abs(totalDistance) > 0.3f) {
 			if (Mathf.Sign(totalDistance) > 0.0f) {
 				next();
@@ -188,7 +188,7 @@ public class KineticFlow : MonoBehaviour {
 				previous();
 			}
 		}
-		else if (Mathf.Abs(totalDistance) > 0.05f) {
+		else if (totalDistance != 0.0f) {
 			bounce();
 		}
 	}

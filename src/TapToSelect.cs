@@ -94,7 +94,9 @@ public class TapToSelect : IInputClient {
 
 		}
 
-		return false;
+		// Lifted elsewhere: no tap, but the gesture that began on a registered object ends here.
+		mDownHit = null;
+		return true;
 
 	}
 }

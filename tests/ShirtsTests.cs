@@ -83,6 +83,12 @@ public class ShirtsTests : HostTest
 		loader.Update();
 		Assert.Empty(log);
 		Assert.Equal("3 4 ", loader.ToString());
+
+		// Filling the load queue loads the window and keeps it.
+		loader.FillLoadQueue();
+		loader.LoadImmediate();
+		Assert.Equal(new[] { "L3", "L4" }, log);
+		Assert.Equal("3 4 ", loader.ToString());
 	}
 
 	[Fact]

@@ -114,6 +114,14 @@ public class TrophyTests : HostTest
 		Host.Tap(10, 10);
 		Touches();
 		Assert.Equal(new[] { "consumer", "up", "later", "up" }, got);
+
+		// A listener that registers another during dispatch does not cut the dispatch short.
+		got.Clear();
+		input.AddUpListener(() => { input.AddDownListener(later); input.AddUpListener(() => false); return false; });
+		input.AddUpListener(() => { got.Add("tail"); return false; });
+		Host.Tap(10, 10);
+		Touches();
+		Assert.Equal(new[] { "later", "up", "tail" }, got);
 	}
 
 	[Fact]
