@@ -77,7 +77,7 @@ public class BallData
 		float fBuffer;
 		// Power is optional: a missing or unparseable value silently keeps the default of 8.
 		if(Utils.TryGetString(node["power"], out sBuffer)) {
-			if(float.TryParse(sBuffer, out fBuffer)) {
+			if(float.TryParse(sBuffer, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fBuffer)) {
 				bd.Power = fBuffer;
 			}
 		}

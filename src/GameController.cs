@@ -223,7 +223,8 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// None clears neither flag, so DisableGame leaves the last enabled input still on.
+    /// None clears neither flag; DisableGame clears both and EnableGame turns the chosen input
+    /// back on.
     /// </summary>
     public void SetInputType(InputType input, bool active = true)
     {
@@ -243,6 +244,7 @@ public class GameController : MonoBehaviour
         if (!loaded)
             return;
         environment.SetActive(true);
+        SetInputType(inputType, true);
         ChangeState(State.Idle);
         SetBall(InitialBall);
         BallControl.ResetPosition();
@@ -251,7 +253,7 @@ public class GameController : MonoBehaviour
     {
         if (!loaded)
             return;
-        SetInputType(InputType.None, true);
+        swipeControls = kickControls = false;
         ChangeState(State.Canceled);
         if (environment)
         {

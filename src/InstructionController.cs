@@ -114,7 +114,9 @@ public class InstructionController {
         if (mCurrentCoroutine != null)
             mTarget.StopCoroutine(mCurrentCoroutine);
 
-        if (state == mCurrentState)
+        // While paused every request is queued, even one for the state now shown, so the last one
+        // wins on Resume.
+        if (state == mCurrentState && !mIsPaused)
             return;
 
         // While paused the request is only queued, and mCurrentState stays as it was.

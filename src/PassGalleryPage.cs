@@ -246,8 +246,7 @@ public class PassGalleryPage : MonoBehaviour, IPage {
 
         showNativeUI(false);
 
-        // Remembered so Resume could restore the help, but Resume currently forces it back on
-        // regardless.
+        // Remembered so Resume restores the help, or else the header and select button.
         willResumeSwipeHelp = isShowingSwipeHelp;
         InputProvider input = FindObjectOfType<InputProvider>();
         if (input != null)
@@ -275,9 +274,6 @@ public class PassGalleryPage : MonoBehaviour, IPage {
         {
             mKineticFlow.gameObject.SetActive(true);
         }
-        // Overwrites the value saved in Pause, so the else branch below is never taken and swipe
-        // help always reappears.
-        willResumeSwipeHelp = true;
         if (willResumeSwipeHelp)
         {
             willResumeSwipeHelp = false;

@@ -211,10 +211,16 @@ public class PassSequencePage : MonoBehaviour, IPage {
 		{
 			mFootballController.Show(false, FootballController.BallDirection.BALL_CENTER);	
 			mMediaPlayer.Stop();			
-			// Enables the plane even though playback is stopped; onReady and Start otherwise
-			// control it.
-			mVideoPlane.enabled = true;
+			// Hidden with playback stopped; onReady shows it again on the next run.
+			mVideoPlane.enabled = false;
 			doShowInstructions(false);
+			// A run left mid-way drops its swipe, ball and player handlers, so nothing of it
+			// reaches the page after this.
+			mSwipeRecognizer.enabled = false;
+			mSwipeRecognizer.OnGesture -= onSwipe;
+			mFootballController.OnAnimationEnd -= onFootballAnimationEnd;
+			mMediaPlayer.OnReady -= onReady;
+			mMediaPlayer.OnEnd -= onEnd;
 			mState = PassState.READY;	
 		}	
 
@@ -267,8 +273,8 @@ public class PassSequencePage : MonoBehaviour, IPage {
 		}else if( mState == PassState.WAITING_FOR_BALL)
 		{
 			mVideoPlane.enabled = true;
-			// Ball is restored at centre, not at the cue's direction.
-			mFootballController.Show(true, FootballController.BallDirection.BALL_CENTER);
+			// Ball is restored at the direction of the pass about to be played, as at the cue.
+			mFootballController.Show(true, mParams.directionSequence[mNextBallDirection]);
 			doShowInstructions(true);
 			mSwipeRecognizer.enabled = true;
 		}else if( mState == PassState.WAITING_FOR_RESET)

@@ -111,6 +111,9 @@ public class SceneShirtsManager : IScene
 		Utils.ParseJSONFile (Path.Combine (UnityNativeInterop.sceneDataLocalDir, sceneShirtsDataFile), this, (bool success, JSONNode root) =>
 		{
 			if (!success) {
+				// Nothing can be shown without the data, so the load error replaces the indicator.
+				Singleton<UnityNativeInterop>.Instance.ShowActivityIndicator(false);
+				UnityNativeInterop.ShowNativeErrorMessage("ar_network_error_msg", UnityNativeInterop.ErrorLevel.ERROR_FATAL);
 				return;
 			}
 
@@ -138,8 +141,8 @@ public class SceneShirtsManager : IScene
 		rootObj.name = info.shirtname + "_root";
 
 		Singleton<ABManager>.Instance.GetFromBundle<GameObject>(info.assetbundle, info.model, (bool absuccess, Object shirtmodel, object userdata) => {
-			// A failed or missing model is skipped without counting toward loaded, so
-			// onLoadingShirtsEnd runs only when every shirt's model has arrived.
+			// onLoadingShirtsEnd runs only when every shirt's model has arrived, so a failed or
+			// missing model ends the loading with the load error instead.
 			if(null != shirtmodel) {
 				/**
 				 * CallBack for Shirt Model AB
@@ -179,6 +182,9 @@ public class SceneShirtsManager : IScene
 						onLoadingShirtsEnd();
 					}
 				}
+			} else {
+				Singleton<UnityNativeInterop>.Instance.ShowActivityIndicator(false);
+				UnityNativeInterop.ShowNativeErrorMessage("ar_network_error_msg", UnityNativeInterop.ErrorLevel.ERROR_FATAL);
 			}
 		}, info);
 	}

@@ -334,8 +334,8 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
             mKineticFlow.gameObject.SetActive(false);
         }
         showNativeUI(false);
-        // willResumeSwipeHelp is recorded here, but Resume sets it to true regardless, so every
-        // resume shows the hint again until the next touch.
+        // Recorded so Resume shows the hint again only if it was up, and otherwise the caption
+        // and select button.
         willResumeSwipeHelp = isShowingSwipeHelp;
         InputProvider inputProvider = GameObject.FindObjectOfType<InputProvider>();
         if (inputProvider != null) {
@@ -355,8 +355,6 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
         if (mIsDataLoaded) {
             mKineticFlow.gameObject.SetActive(true);
         }
-        willResumeSwipeHelp = true;
-        
         if (willResumeSwipeHelp) {
             willResumeSwipeHelp = false;
             showSwipeHelp(true);

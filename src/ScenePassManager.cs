@@ -332,7 +332,7 @@ public class ScenePassManager : IScene, ITrackableEventHandler
     protected override void onSceneUnload()
     {
         // PassSequencePage may not exist if user backs out of scene before it loads
-        if (mPassSequencePage != null)
+        if (mPassSequencePage[0] != null && mPassSequencePage[1] != null && mPassGalleryPage != null)
         {
             mPassSequencePage[0].OnSequenceLoadedEvent -= handleLoad;
             mPassSequencePage[0].OnSequenceErrorEvent -= handleLoadError;

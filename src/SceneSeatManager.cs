@@ -58,7 +58,7 @@ public class SceneSeatManager : IScene, ITextRecoEventHandler, IVideoBackgroundE
             // We can set our preferred tracking window, so we chose 
             // to set it as big as possible to allow for a large 
             // variety of camera aspect ratios
-            textTracker.SetRegionOfInterest(mDetectionRect, mTrackingRect);
+            textTracker.SetRegionOfInterest(mDetectionRect, mDetectionRect);
             Debug.Log("TextRecognition initialized");
         }
 

@@ -32,7 +32,7 @@ public class SceneShootInputManager : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		if (Game.CurrentState != GameController.State.Idle) {
+		if (!Game || Game.CurrentState != GameController.State.Idle) {
 			return;
 		}
 		CheckSwipePhases ();

@@ -194,6 +194,9 @@ public class SceneShootManager: IScene, ITrackableEventHandler, IVirtualButtonEv
 
     protected override void onSceneUnload()
     {
+		// The controller's events are static, so they would otherwise outlive this scene.
+		GameController.MovementStarted -= OnKickBegin;
+		GameController.MovementFinished -= OnKickEnd;
 	}
 
 	// put in their own functions so we can call them on anything we need to
@@ -201,7 +204,10 @@ public class SceneShootManager: IScene, ITrackableEventHandler, IVirtualButtonEv
 		if (mShootController != null) 
 		{
 			mShootController.EnableGame();
+			// Removed first, so a found status that follows another keeps one subscription.
+			GameController.MovementStarted -= OnKickBegin;
 			GameController.MovementStarted += OnKickBegin;
+			GameController.MovementFinished -= OnKickEnd;
 			GameController.MovementFinished += OnKickEnd;
 		}
 	}

@@ -69,8 +69,10 @@ public class SceneTrophyManager: IScene, ITrackableEventHandler
 		// OnPostStart, which proceeds only once both are done.
 		Utils.ParseJSONFile(Path.Combine ("SceneData", "sceneTrophyData.json"), this, delegate(bool success, JSONNode root) {
 			if(!success) {
-				// On a parse failure the hotspot flag never gets set, so the activity indicator
-				// stays up and the scene never starts.
+				// On a parse failure the hotspot flag never gets set and the scene never starts,
+				// so the load error is shown instead.
+				UnityNativeInterop.Instance.ShowActivityIndicator (false);
+				UnityNativeInterop.ShowNativeErrorMessage("ar_network_error_msg", UnityNativeInterop.ErrorLevel.ERROR_FATAL);
 				return;
 			}
 			JSONNode trophyHotspots = root ["trophyHotspots"];

@@ -15,16 +15,17 @@ public class TrophyHotspotInfo : MonoBehaviour {
 
 	public void LoadTrophyHotspotConfig(JSONNode root)
 	{
-		// Reset first so a reload with a non-movie or invalid entry cannot keep playing as video.
+		// Reset first so a reload with a non-movie or invalid entry cannot keep showing the former
+		// content.
 		isVideo = false;
+		mConfig = null;
 
 		if(root == null) {
 			return;
 		}
 		
 		string type = (string)root["type"];
-		// Without a type, mConfig is not rebuilt and ShowContent does nothing for a hotspot loaded
-		// for the first time.
+		// Without a type, mConfig stays null and ShowContent does nothing.
 		if(type == null) {
 			return;
 		}

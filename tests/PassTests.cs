@@ -86,8 +86,8 @@ public class PassTests : HostTest
 		Assert.True(RunUntil(() => Calls[Calls.Count - 2] == Header("scenePassTalentTitleSolo"), 30));
 	}
 
-	[Fact]
-	public void CuesPastTheSafeguardAreSkipped()
+	/// <summary>A sequence page of its own, with cues at 2 s and 5 s, run up to its first cue.</summary>
+	PassSequencePage PageAtItsFirstCue()
 	{
 		Boot();
 		Host.RegisterScene("passPage", () => { Scenes.Pass(); Object.DestroyImmediate(GameObject.Find("SceneManager")); });
@@ -98,15 +98,39 @@ public class PassTests : HostTest
 			directionSequence = new List<FootballController.BallDirection> { FootballController.BallDirection.BALL_LEFT, FootballController.BallDirection.BALL_CENTER },
 			ballType = FootballController.BallType.BALL_SHAQIRI });
 		page.Initialise();
-		bool ended = false;
-		page.OnSequenceEndEvent += s => ended = true;
 		page.Activate();
 		Assert.True(RunUntil(() => Calls[Calls.Count - 1].Contains("\"body\":\"hint\"")));
 		Assert.InRange(Find<MediaPlayerCtrl>("VideoPlane").GetSeekPosition(), 2000, 2040);
+		return page;
+	}
+
+	[Fact]
+	public void CuesPastTheSafeguardAreSkipped()
+	{
+		PassSequencePage page = PageAtItsFirstCue();
+		bool ended = false;
+		page.OnSequenceEndEvent += s => ended = true;
 		Host.Swipe(540, 500, 540, 1400);
 		Touches();
 		Assert.True(RunUntil(() => ended, 15));
 		Assert.Single(Calls.FindAll(c => c.Contains("\"body\":\"hint\"")));
+	}
+
+	[Fact]
+	public void PageLeftDuringThePassStartsAgainOnItsNextActivation()
+	{
+		PassSequencePage page = PageAtItsFirstCue();
+		MediaPlayerCtrl player = Find<MediaPlayerCtrl>("VideoPlane");
+		Host.Swipe(540, 500, 540, 1400);
+		Touches();
+		Assert.True(Find<Animation>("football").IsPlaying("PassL"));
+		page.Deactivate();
+		Assert.False(Find<Renderer>("VideoPlane").enabled);
+		Run(3);
+		page.Activate();
+		Assert.True(RunUntil(() => player.IsPlaying));
+		Assert.True(RunUntil(() => Calls.FindAll(c => c.Contains("\"body\":\"hint\"")).Count == 2));
+		Assert.InRange(player.GetSeekPosition(), 2000, 2040);
 	}
 
 	[Fact]

@@ -20,7 +20,10 @@ public class SeatTests : HostTest
 		Load("sceneSeat");
 		Host.Frame();
 		Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
-		Assert.Equal(new Rect(0, 0, 1920, 1080), Detection());
+		Rect detection, tracking;
+		TrackerManager.Instance.GetTracker<TextTracker>().GetRegionOfInterest(out detection, out tracking);
+		Assert.Equal(new Rect(0, 0, 1920, 1080), detection);
+		Assert.Equal(detection, tracking);
 		TextRecoBehaviour reco = Find<TextRecoBehaviour>("TextRecognition");
 		reco.ReportWord("GATE12");
 		Assert.Equal("GATE12", Find<Text>("RecoResult").text);

@@ -54,6 +54,17 @@ public class ShirtsTests : HostTest
 		Assert.Equal(0, Host.ErrorCount);
 	}
 
+	[Fact]
+	public void ModelsThatFailToLoadEndTheLoadingWithTheError()
+	{
+		Boot();
+		uninterop.UnityNativeInterop.baseAssetBundleUrl = "http://127.0.0.1:" + FreePort() + "/bundles/";
+		Load("sceneShirts");
+		string error = "onUnityShowNativeView {\"id\":\"error\",\"content\":{\"message\":\"ar_network_error_msg\",\"level\":\"ERROR_FATAL\"}}";
+		Assert.True(RunUntil(() => Calls.Contains(error)));
+		Assert.Equal("onUnityHideNativeView {\"id\":\"activityindicator\",\"content\":{}}", Calls[Calls.IndexOf(error) - 1]);
+	}
+
 	class Item : DynamicLoader.ILoadable
 	{
 		List<string> mLog;

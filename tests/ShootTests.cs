@@ -25,6 +25,7 @@ public class ShootTests : HostTest
 		Assert.False(GameObject.Find("ShootEnvironment"));
 		Find<TrackableBehaviour>("ARTargetRoot").SetStatus(TrackableBehaviour.Status.TRACKED);
 		Assert.Equal("onUnityShowNativeView {\"id\":\"float\",\"content\":{\"header\":\"swipeHintHeader\",\"body\":\"kickHintShootBody\"}}", Calls[Calls.Count - 2]);
+		Find<TrackableBehaviour>("ARTargetRoot").SetStatus(TrackableBehaviour.Status.EXTENDED_TRACKED);
 		GameObject ball = GameObject.Find("BallPhilippines");
 		Assert.Same(ball, game.currentBall);
 		float z = ball.transform.position.z;
@@ -41,6 +42,7 @@ public class ShootTests : HostTest
 		Assert.True(ball.transform.position.z > z);
 		Assert.Equal("audio sound_philippines", device[0]);
 		Assert.Equal("onUnityShowNativeView {\"id\":\"float\",\"content\":{\"header\":\"shootBallHeaderPhilippines\",\"body\":\"shootBallBodyPhilippines\"}}", Calls[Calls.Count - 1]);
+		Assert.Single(Calls.FindAll(c => c.Contains("shootBallHeaderPhilippines")));
 		Assert.True(RunUntil(() => device.Contains("vibrate"), 2));
 		Run(0.5f);
 		Assert.Single(device.FindAll(d => d == "vibrate"));
@@ -51,6 +53,13 @@ public class ShootTests : HostTest
 		Find<TrackableBehaviour>("ARTargetRoot").SetStatus(TrackableBehaviour.Status.NOT_FOUND);
 		Assert.Equal("onUnityShowNativeView {\"id\":\"help\",\"content\":{\"body\":\"arHintBody\"}}", Calls[Calls.Count - 1]);
 		Assert.False(GameObject.Find("ShootEnvironment"));
+		// No shot while the game is off; finding the target again turns the swipe back on.
+		game.SwipeShoot(0, 500, 8);
+		Assert.NotEqual(GameController.State.Moving, game.CurrentState);
+		Find<TrackableBehaviour>("ARTargetRoot").SetStatus(TrackableBehaviour.Status.TRACKED);
+		Host.Swipe(540, 300, 560, 1100);
+		Touches();
+		Assert.Equal(GameController.State.Moving, game.CurrentState);
 		Assert.Equal(0, Host.ErrorCount);
 	}
 
