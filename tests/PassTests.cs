@@ -30,6 +30,12 @@ public class PassTests : HostTest
 		Host.Tap(500, 1000);
 		Touches();
 		Assert.Equal(new[] { Header("scenePassTalentTitleShaqiri"), "onUnityShowNativeView {\"id\":\"select\",\"content\":{\"label\":\"select\"}}" }, Calls.GetRange(Calls.Count - 2, 2));
+		// Browsing to the other card and back shows the select button again; one tap still selects once.
+		Host.Swipe(900, 900, 300, 900);
+		Touches();
+		Host.Swipe(300, 900, 900, 900);
+		Touches();
+		Assert.Equal(Header("scenePassTalentTitleShaqiri"), Calls[Calls.Count - 2]);
 
 		Native(Select);
 		Assert.True(RunUntil(() => Calls[Calls.Count - 1].Contains("swipeHintPassBodyShaqiri")));
