@@ -84,7 +84,7 @@ public class BallControl : MonoBehaviour {
 
 	}
 
-	public void KikcShoot(){
+	public void KickShoot(){
 		if (Game.CurrentState != GameController.State.Idle) {
 			return;
 		}

@@ -1,5 +1,5 @@
 /*
- * Turns targetTransforn about its Y axis as a finger drags sideways, then lets it coast to rest.
+ * Turns targetTransform about its Y axis as a finger drags sideways, then lets it coast to rest.
  * Drags change an angle offset; while the finger is down, track samples that offset every 0.1 s
  * into a velocity, which onUp turns into a target that Update eases toward.
  */
@@ -16,7 +16,7 @@ public class DragToRotate: IInputClient {
 
 	private float MovementThreshold = 0.1f;
 
-	public Transform targetTransforn;
+	public Transform targetTransform;
 	private float offset;
 	private float reference;
 	private float velocity;
@@ -72,7 +72,7 @@ public class DragToRotate: IInputClient {
 		offset = dx;
 		// offset is in radians and 57.29578 converts it to degrees, so an offset of 1 turns the
 		// object about 57°.
-		targetTransforn.localEulerAngles = new Vector3 (0, 57.29578f * offset, 0);
+		targetTransform.localEulerAngles = new Vector3 (0, 57.29578f * offset, 0);
 	}
 		
 	protected override bool onDown(Vector2 pos) {

@@ -200,8 +200,8 @@ public class GameController : MonoBehaviour
     {
         if (kickControls)
         {
-            BallControl.KikcShoot();
-            // KikcShoot already set Moving, so MovementStarted fires a second time here.
+            BallControl.KickShoot();
+            // BallControl.KickShoot already set Moving, so MovementStarted fires a second time here.
             ChangeState(State.Moving);
         }
     }

@@ -266,7 +266,7 @@ public class SceneShirtsManager : IScene
 	{
 		// The highlight animation calls onShirtHighlighted when it ends. Until then the button and
 		// label are hidden, so the user cannot select twice.
-		mScroller.HighlightSelectd(onShirtHighlighted, 0.0f);
+		mScroller.HighlightSelected(onShirtHighlighted, 0.0f);
 		mShirtSelectionBtn.gameObject.SetActive (false);
 		mShirtCountryLbl.gameObject.SetActive (false);
 

@@ -43,7 +43,7 @@ public class SceneTrophyManager: IScene, ITrackableEventHandler
 		mTapToSelect = Utils.SafeFindComponent<TapToSelect>("SceneManager");
 		hotspotsRoot = Utils.SafeFindGameObject("trophyHotspotsRoot");
 
-		mDragToRotate.targetTransforn = mObjectsParent;
+		mDragToRotate.targetTransform = mObjectsParent;
 		
 		mTrophyHotspots = new Dictionary<string, GameObject>();
 		for(int i=1; i<=hotspotCount; ++i)

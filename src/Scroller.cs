@@ -191,7 +191,7 @@ public class Scroller : MonoBehaviour {
 		return scrollerElements[mCurrentSelected].transform.GetChild(0).gameObject;
 	}
 
-	public void HighlightSelectd(Action<GameObject> onCompletion, float delay = 0.0f) {
+	public void HighlightSelected(Action<GameObject> onCompletion, float delay = 0.0f) {
 		mCanScroll = false;
 		mHighlightedCallback = onCompletion;
 
