@@ -40,11 +40,11 @@ public class InternetChecker : MonoBehaviour {
     {
         // The random query value varies the address so a cached answer is less likely to be
         // reused.
-        WWW pingStuff = new WWW(pingUrl + "?t="+UnityEngine.Random.Range(0,100000));
+        WWW ping = new WWW(pingUrl + "?t="+UnityEngine.Random.Range(0,100000));
         float timer=0.0f;
         // Waits at most two seconds; when the loop ends, timer shows whether the request finished
         // or timed out.
-        while (!pingStuff.isDone && (timer < 2.0f) )
+        while (!ping.isDone && (timer < 2.0f) )
         {
             yield return null;
             timer += Time.deltaTime;
@@ -55,7 +55,7 @@ public class InternetChecker : MonoBehaviour {
         // otherwise it timed out.
         if (timer<2.0f)
         {
-            if (!string.IsNullOrEmpty (pingStuff.error))
+            if (!string.IsNullOrEmpty (ping.error))
             {
                 stopCheck = true;
                 UnityNativeInterop.Instance.TriggerNoInternet();

@@ -69,11 +69,11 @@ public class Localisation : Singleton<Localisation> {
         // Uses the system language unless a saved two-letter code parses to a supported language;
         // an unknown saved code is ignored.
         SupportedLanguage lang = LocalisationExt.ValidateOrDefault(Application.systemLanguage);
-        string lpp;
-        SupportedLanguage lppp;
-        if (Localisation.GetOverriddenPlatformLanguagePreference(out lpp) && LocalisationExt.ParseFromIsoCode(lpp, out lppp))
+        string savedIsoCode;
+        SupportedLanguage savedLanguage;
+        if (Localisation.GetOverriddenPlatformLanguagePreference(out savedIsoCode) && LocalisationExt.ParseFromIsoCode(savedIsoCode, out savedLanguage))
         {
-            lang = lppp;
+            lang = savedLanguage;
         }
 
         // SetLanguage must run first because LoadTranslationMap reads CurrentLanguageISOCode.
@@ -104,12 +104,12 @@ public class Localisation : Singleton<Localisation> {
 		StreamReader reader = new StreamReader(new MemoryStream(mapContents.bytes));
 
 
-		string myString;
+		string line;
 		
-		while((myString = reader.ReadLine()) != null)
+		while((line = reader.ReadLine()) != null)
 		{
 			// Lines with no '=' or more than one are skipped, so a value cannot contain '='.
-			string[] lineParts = myString.Split('=');
+			string[] lineParts = line.Split('=');
 			if(lineParts.Length != 2) {
 				continue;
 			}

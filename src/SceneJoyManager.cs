@@ -525,10 +525,10 @@ public class SceneJoyManager : IScene, ITrackableEventHandler {
         Utils.ParseJSONFile(Path.Combine(UnityNativeInterop.sceneDataLocalDir, sceneJoyDataFile), this, onJSONLoad);
     }
 
-    void onJSONLoad(bool success0, JSONNode root) {
+    void onJSONLoad(bool parsed, JSONNode root) {
         // On a failed data load the scene stays inert: no pages are initialised and tracking is
         // never registered.
-        if (!success0) {
+        if (!parsed) {
             return;
         }
 

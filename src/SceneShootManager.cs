@@ -86,9 +86,9 @@ public class SceneShootManager: IScene, ITrackableEventHandler, IVirtualButtonEv
         Utils.ParseJSONFile(Path.Combine(UnityNativeInterop.sceneDataLocalDir, sceneShootDataFile), this, onJSONLoad);
 	}
 
-    private void onJSONLoad(bool success0, JSONNode root)
+    private void onJSONLoad(bool parsed, JSONNode root)
     {
-        if (!success0)
+        if (!parsed)
         {
             Debug.Log("ERROR IN JSON PARSING??");
 			UnityNativeInterop.Instance.ShowActivityIndicator (false);

@@ -67,7 +67,7 @@ namespace abl
         {
             // This setting is process-wide for HttpWebRequest: a server certificate is accepted
             // only when validation reported no SSL policy errors.
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = ((p1, p2, p3, p4) => p4 == SslPolicyErrors.None);
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ((sender, certificate, chain, errors) => errors == SslPolicyErrors.None);
 
         }
 
@@ -323,15 +323,15 @@ namespace abl
                                 }
                             }
                         }
-                        catch (WebException swe)
+                        catch (WebException webException)
                         {
                             // Errors are only logged, and control falls through to the decision
                             // below with the cached metadata, so an unreachable server still
                             // serves an existing cached file.
-                            Debug.Log(swe.Status);
-                            if (swe.Response != null && swe.Response.ContentLength != 0)
+                            Debug.Log(webException.Status);
+                            if (webException.Response != null && webException.Response.ContentLength != 0)
                             {
-                                using (var stream = swe.Response.GetResponseStream())
+                                using (var stream = webException.Response.GetResponseStream())
                                 using (var sr = new StreamReader(stream))
                                 {
                                     Debug.Log(sr.ReadToEnd());
@@ -365,7 +365,7 @@ namespace abl
                             if (metadataIsNew)
                             {
                                 // Do the download
-                                MainThreadAction hellcode = new MainThreadAction(this, null,
+                                MainThreadAction startDownload = new MainThreadAction(this, null,
                                 (sender, args) =>
                                 {
                                 // StartCoroutine must run on the main thread, which is why this is
@@ -374,12 +374,12 @@ namespace abl
 
                                 });
 
-                                ExecuteOnMainThread(hellcode);
+                                ExecuteOnMainThread(startDownload);
                             }
                             else
                             {
                                 // Everything already downloaded
-                                MainThreadAction lastPushup = new MainThreadAction(this, null,
+                                MainThreadAction reuseCachedFile = new MainThreadAction(this, null,
                                 (sender, args) =>
                                 {
                                     string fullLocalPath = Path.Combine(MAMetadata.AssetDir, cachedMetadata.assetname);
@@ -391,7 +391,7 @@ namespace abl
 
                                 });
 
-                                ExecuteOnMainThread(lastPushup);
+                                ExecuteOnMainThread(reuseCachedFile);
 
 
                             }
@@ -401,13 +401,13 @@ namespace abl
 
                             // Reached when no metadata file exists and the HEAD request gave no
                             // ETag, e.g. a first request while offline.
-                            MainThreadAction wtf = new MainThreadAction(this, null,
+                            MainThreadAction reportFailure = new MainThreadAction(this, null,
                             (sender, args) =>
                             {
                                 callback(false, null);
                             });
 
-                            ExecuteOnMainThread(wtf);
+                            ExecuteOnMainThread(reportFailure);
 
                             Debug.LogError("No metadata found. Won't download");
                         }
