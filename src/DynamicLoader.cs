@@ -79,8 +79,8 @@ public class DynamicLoader {
 	/// Contains compares through Equals, that is by uuid, so an item whose uuid is already resident
 	/// is ignored. Example: with Size 3 holding 1, 2, 3, adding 4 evicts 1 and leaves 2, 3, 4.
 	/// </summary>
-	public void AddToLoadQueue(ILoadable index) {
-		if (mQueue.Contains(index))
+	public void AddToLoadQueue(ILoadable loadable) {
+		if (mQueue.Contains(loadable))
 			return;
 
 		if (mQueue.Count >= mSize) {
@@ -89,8 +89,8 @@ public class DynamicLoader {
 			// request.
 			if (enableContinuousLoad) mUnloadRequests.Enqueue(ditch);
 		}
-		mQueue.Enqueue(index);
-		if (enableContinuousLoad) mLoadRequests.Enqueue(index);
+		mQueue.Enqueue(loadable);
+		if (enableContinuousLoad) mLoadRequests.Enqueue(loadable);
 	}
 
 	public override string ToString() {
@@ -114,8 +114,8 @@ public class DynamicLoader {
 	public void FillLoadQueue() {
 		UnLoadImmediate();
 		mLoadRequests.Clear();
-		foreach (ILoadable index in mQueue) {
-			mLoadRequests.Enqueue(index);
+		foreach (ILoadable loadable in mQueue) {
+			mLoadRequests.Enqueue(loadable);
 		}
 	}
 

@@ -31,12 +31,12 @@ public class InternetChecker : MonoBehaviour {
     // Ping the service. Do this every two seconds until a failed check stops it
     private void PingService()
     {
-        StartCoroutine(PingGOOGLE());
+        StartCoroutine(CheckPingUrl());
     }
 
     // Check that pingUrl answers within two seconds.
     // If not, notify the native side that there is no internet connection
-    private IEnumerator PingGOOGLE()
+    private IEnumerator CheckPingUrl()
     {
         // The random query value varies the address so a cached answer is less likely to be
         // reused.

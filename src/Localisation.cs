@@ -8,7 +8,7 @@ using LocalisationExtensions;
 /// </summary>
 public class Localisation : Singleton<Localisation> {
 
-	private static string StreamingAssetsLocalizationDir = "Localization";
+	private static string ResourcesLocalizationDir = "Localization";
 	private static string LocalizationFilePrefix = "allcopy_";
 	private static string PlayerPrefLangKey = "lang";
 
@@ -97,7 +97,7 @@ public class Localisation : Singleton<Localisation> {
 
 		// For example, "de" gives Localization/allcopy_de, loaded from Resources without an
 		// extension.
-		string resourcePath = Path.Combine(StreamingAssetsLocalizationDir, LocalizationFilePrefix + isoCode);
+		string resourcePath = Path.Combine(ResourcesLocalizationDir, LocalizationFilePrefix + isoCode);
 		TextAsset mapContents = Resources.Load(resourcePath) as TextAsset;   
 
 		// Throws if no text asset exists at that path, because mapContents is then null.

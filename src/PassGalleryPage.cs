@@ -41,7 +41,7 @@ public class PassGalleryPage : MonoBehaviour, IPage {
 	// swipe help icon
 	private JSONNode showSwipeHelpConfig;
 	private JSONNode hideSwipeHelpConfig;
-	private GameObject swipeUpHelpIcon;
+	private GameObject swipeLeftRightHelpIcon;
 
 	bool isShowingSwipeHelp = false;
 	bool willResumeSwipeHelp = false;
@@ -77,8 +77,8 @@ public class PassGalleryPage : MonoBehaviour, IPage {
 		hideSelectButtonConfig = new JSONClass();
 		hideSelectButtonConfig["id"] = "select";
 
-		swipeUpHelpIcon = Utils.SafeFindGameObject ("SwipeLeftRightHelpIcon");
-		swipeUpHelpIcon.SetActive (false);
+		swipeLeftRightHelpIcon = Utils.SafeFindGameObject ("SwipeLeftRightHelpIcon");
+		swipeLeftRightHelpIcon.SetActive (false);
 		showSwipeHelpConfig = UnityNativeInterop.GetNativeViewConfigInstance ("float");
 		showSwipeHelpConfig ["content"] ["header"] = "swipeHintHeader";
 		showSwipeHelpConfig ["content"] ["body"] = "swipeHintPassBodyLR";
@@ -365,13 +365,13 @@ public class PassGalleryPage : MonoBehaviour, IPage {
     {
         // Also skips recording isShowingSwipeHelp, so Pause saves false when there is no native
         // interop.
-        if(UnityNativeInterop.Instance == null || swipeUpHelpIcon == null) {
+        if(UnityNativeInterop.Instance == null || swipeLeftRightHelpIcon == null) {
             return;
         }
 
         isShowingSwipeHelp = show;
 
-        swipeUpHelpIcon.SetActive(show);
+        swipeLeftRightHelpIcon.SetActive(show);
         if (show) {
             UnityNativeInterop.Instance.ShowNativeView (showSwipeHelpConfig);
         } else {

@@ -14,34 +14,34 @@ public class PassTalent
 
 	public PassSequencePage.PassSequenceParams sequenceParams;
 
-	public static bool FromJSON(JSONNode node, out PassTalent jt)
+	public static bool FromJSON(JSONNode node, out PassTalent pt)
     {
-        // On a false return jt may still hold a partly filled object, so callers use it only when
+        // On a false return pt may still hold a partly filled object, so callers use it only when
         // true.
-        jt = null;
+        pt = null;
 
         if (node == null)
         {
             return false;
         }
 
-        jt = new PassTalent();
-        if (!Utils.TryGetString(node["id"], out jt.id))
+        pt = new PassTalent();
+        if (!Utils.TryGetString(node["id"], out pt.id))
         {
             return false;
         }
         
-        if (!Utils.TryGetString(node["assetbundle"], out jt.assetbundle))
+        if (!Utils.TryGetString(node["assetbundle"], out pt.assetbundle))
         {
             return false;
         }
 
-        if (!Utils.TryGetString(node["thumb"], out jt.thumb))
+        if (!Utils.TryGetString(node["thumb"], out pt.thumb))
         {
             return false;
         }
 
-        if (!Utils.TryGetString(node["uri"], out jt.uri))
+        if (!Utils.TryGetString(node["uri"], out pt.uri))
         {
             return false;
         }

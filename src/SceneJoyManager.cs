@@ -9,8 +9,8 @@ using UnityEngine;
 
 /// <summary>
 /// Page that plays the selected talent's clip on the VideoPlane. It waits for the clip's resolved
-/// path in _m.mediaAssetPaths and hands control back through _m.onJoyClipEnded when playback ends
-/// or the path fails to load.
+/// path in sceneManager.mediaAssetPaths and hands control back through
+/// sceneManager.onJoyClipEnded when playback ends or the path fails to load.
 /// </summary>
 public class JoyClipPage : MonoBehaviour, IPage {
 
@@ -24,7 +24,7 @@ public class JoyClipPage : MonoBehaviour, IPage {
     }
     
     [HideInInspector]
-    public SceneJoyManager _m;
+    public SceneJoyManager sceneManager;
     Renderer mVideoPlane;
     MediaPlayerCtrl mMediaPlayer;
 
@@ -53,11 +53,11 @@ public class JoyClipPage : MonoBehaviour, IPage {
         mState = IntroPageState.JOY_NOT_STARTED;
         mVideoPlane.enabled = false;
         // Wait for the media asset if its path is not known yet
-        if (!_m.mediaAssetPaths.ContainsKey(ClipName) || _m.mediaAssetPaths[ClipName] == null) {
+        if (!sceneManager.mediaAssetPaths.ContainsKey(ClipName) || sceneManager.mediaAssetPaths[ClipName] == null) {
             // Parks a callback keyed by clip name; the loader in SceneJoyManager invokes it once
             // the path resolves and then clears it. A later Activate for the same clip overwrites
             // the earlier callback.
-            _m.mediaAssetTempActions[ClipName] = delegate(bool success) {
+            sceneManager.mediaAssetTempActions[ClipName] = delegate(bool success) {
                 if (success) {
                     // Re-entering Activate takes the else branch now that the path is stored, so a
                     // pause during the wait is still respected.
@@ -66,13 +66,13 @@ public class JoyClipPage : MonoBehaviour, IPage {
                     mState = IntroPageState.JOY_ERROR;
                     UnityNativeInterop.Instance.ShowActivityIndicator(false);
                     UnityNativeInterop.ShowNativeErrorMessage("ar_content_error_msg", UnityNativeInterop.ErrorLevel.ERROR_WARNING);
-                    _m.onJoyClipEnded();
+                    sceneManager.onJoyClipEnded();
                 }
             };
             UnityNativeInterop.Instance.ShowActivityIndicator(true);
             // A lookup that already failed left a null path, so the error is reported at once.
-            if (_m.mediaAssetPaths.ContainsKey(ClipName)) {
-                _m.mediaAssetTempActions[ClipName](false);
+            if (sceneManager.mediaAssetPaths.ContainsKey(ClipName)) {
+                sceneManager.mediaAssetTempActions[ClipName](false);
             }
 
         } else {
@@ -81,7 +81,7 @@ public class JoyClipPage : MonoBehaviour, IPage {
             if (mIsPaused) {
                 mState = IntroPageState.JOY_SHOULD_START;
             } else {
-                startBall();
+                startClip();
             }
         }
     }
@@ -119,7 +119,7 @@ public class JoyClipPage : MonoBehaviour, IPage {
         // A clip whose path arrived while paused starts fresh here; one paused mid-play just
         // continues.
         if (mState == IntroPageState.JOY_SHOULD_START) {
-            startBall();
+            startClip();
         } else if (mState == IntroPageState.JOY_PAUSED) {
             mVideoPlane.enabled = true;
             mMediaPlayer.Play();
@@ -132,14 +132,14 @@ public class JoyClipPage : MonoBehaviour, IPage {
     /// OnReady and OnEnd are removed before they are added, so each clip run has one pair of
     /// handlers.
     /// </summary>
-    private void startBall() {
+    private void startClip() {
         mMediaPlayer.OnReady -= onClipReady;
         mMediaPlayer.OnReady += onClipReady;
         mMediaPlayer.OnEnd -= onClipEnd;
         mMediaPlayer.OnEnd += onClipEnd;
         // Requires the path for ClipName to be present; Activate only calls this after checking
         // the dictionary.
-        mMediaPlayer.Load(_m.mediaAssetPaths[ClipName]);
+        mMediaPlayer.Load(sceneManager.mediaAssetPaths[ClipName]);
         mMediaPlayer.Play();
         mState = IntroPageState.JOY_PLAYING;
     }
@@ -152,7 +152,7 @@ public class JoyClipPage : MonoBehaviour, IPage {
 
     private void onClipEnd() {
         mState = IntroPageState.JOY_ENDED;
-        _m.onJoyClipEnded();
+        sceneManager.onJoyClipEnded();
     }
 
 }
@@ -168,7 +168,7 @@ public class JoyClipPage : MonoBehaviour, IPage {
 public class JoyGalleryPage : MonoBehaviour, IPage {
     
     [HideInInspector]
-    public SceneJoyManager _m;
+    public SceneJoyManager sceneManager;
     
     public GameObject joyCardPrefab;
 
@@ -188,7 +188,7 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
     private JSONNode showSwipeHelpConfig;
     private JSONNode hideSwipeHelpConfig;
 
-    private GameObject swipeUpHelpIcon;
+    private GameObject swipeLeftRightHelpIcon;
     private bool isShowingSwipeHelp;
     private bool willResumeSwipeHelp;
 
@@ -214,8 +214,8 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
         hideSelectButtonConfig = new JSONClass();
         hideSelectButtonConfig.Add("id", "select");
 
-        swipeUpHelpIcon = Utils.SafeFindGameObject("SwipeLeftRightHelpIcon");
-        swipeUpHelpIcon.SetActive(false);
+        swipeLeftRightHelpIcon = Utils.SafeFindGameObject("SwipeLeftRightHelpIcon");
+        swipeLeftRightHelpIcon.SetActive(false);
 
         showSwipeHelpConfig = UnityNativeInterop.GetNativeViewConfigInstance("float");
         showSwipeHelpConfig["content"]["header"] = "swipeHintHeader";
@@ -236,7 +236,7 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
 
     public void Initialise () {
         onPreInitialize();
-        foreach (JoyTalent jt in _m.joyTalents) {
+        foreach (JoyTalent jt in sceneManager.joyTalents) {
             string assetBundle = jt.assetbundle;
             string assetName = jt.thumb;
             ABManager.Instance.GetFromBundle<Texture2D>(
@@ -246,13 +246,13 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
                     // Cards are added in callback-completion order, so flow index matches
                     // joyTalents order only if bundle loads complete in request order.
                     if (success && tex != null) {
-                        GameObject x = Instantiate(joyCardPrefab, Vector3.zero, Quaternion.identity) as GameObject;
-                        x.transform.GetChild(0).GetComponent<Renderer>().material.mainTexture = tex as Texture2D;
-                        mKineticFlow.Add(x);
+                        GameObject card = Instantiate(joyCardPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                        card.transform.GetChild(0).GetComponent<Renderer>().material.mainTexture = tex as Texture2D;
+                        mKineticFlow.Add(card);
                         foundCounter++;
                         // Post-init runs once every talent has produced a card; a single failed
                         // load keeps the count short, so the flow is never initialised.
-                        if (foundCounter >= _m.joyTalents.Count) onPostInitialize();
+                        if (foundCounter >= sceneManager.joyTalents.Count) onPostInitialize();
                     } else {
                         UnityNativeInterop.ShowNativeErrorMessage("ar_network_error_msg", UnityNativeInterop.ErrorLevel.ERROR_FATAL);
                     }
@@ -378,7 +378,7 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
         string what = result["result"]["what"];
 
         if (id == "select" && state == "success" && what == "tap") {
-            _m.onJoyCardSelected(mKineticFlow.GetCurrent());
+            sceneManager.onJoyCardSelected(mKineticFlow.GetCurrent());
         }
     }
 
@@ -397,7 +397,7 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
         // Before the data is loaded, a show request falls through to hiding, since no current
         // JoyTalent exists yet.
         if (show && mIsDataLoaded) {
-            JoyTalent jt = _m.joyTalents[mKineticFlow.GetCurrent()];
+            JoyTalent jt = sceneManager.joyTalents[mKineticFlow.GetCurrent()];
             showFloatConfig["content"]["header"] = jt.header;
             showFloatConfig["content"]["body"] = jt.body;
             UnityNativeInterop.Instance.ShowNativeView(showFloatConfig);
@@ -429,10 +429,10 @@ public class JoyGalleryPage : MonoBehaviour, IPage {
 
     void showSwipeHelp(bool show)
     {
-        if (UnityNativeInterop.Instance == null || swipeUpHelpIcon == null)
+        if (UnityNativeInterop.Instance == null || swipeLeftRightHelpIcon == null)
             return;
         isShowingSwipeHelp = show;
-        swipeUpHelpIcon.SetActive(show);
+        swipeLeftRightHelpIcon.SetActive(show);
         if (show)
             UnityNativeInterop.Instance.ShowNativeView(showSwipeHelpConfig);
         else
@@ -517,8 +517,8 @@ public class SceneJoyManager : IScene, ITrackableEventHandler {
         hideARHelpConfig = new JSONClass();
         hideARHelpConfig.Add("id", "help");
         
-        mGalleryPage._m = this;
-        mJoyClipPage._m = this;
+        mGalleryPage.sceneManager = this;
+        mJoyClipPage.sceneManager = this;
     }
 
     protected override void doStart() {

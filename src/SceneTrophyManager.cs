@@ -77,12 +77,12 @@ public class SceneTrophyManager: IScene, ITrackableEventHandler
 			}
 			JSONNode trophyHotspots = root ["trophyHotspots"];
 			foreach (KeyValuePair<string, GameObject> pair in mTrophyHotspots) {
-				JSONNode HotspotInfo = trophyHotspots [pair.Key];
-				if (HotspotInfo != null) {
+				JSONNode hotspotNode = trophyHotspots [pair.Key];
+				if (hotspotNode != null) {
 					// Only hotspots with a JSON entry become tappable; the others stay inert.
 					TrophyHotspotInfo hotspotInfo = pair.Value.AddComponent<TrophyHotspotInfo> ();
 					hotspotInfo.id = pair.Key;
-					hotspotInfo.LoadTrophyHotspotConfig (HotspotInfo);
+					hotspotInfo.LoadTrophyHotspotConfig (hotspotNode);
 					mTapToSelect.AddTappable (pair.Value.GetComponent<Collider>());
 				}
 			}

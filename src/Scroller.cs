@@ -64,7 +64,7 @@ public class Scroller : MonoBehaviour {
 
 	public readonly int mMaxTextureLoaded = 20;
 	private DynamicLoader mDynamicLoader;
-	private IEnumerator inst;
+	private IEnumerator mPendingLoad;
 
 	void Awake() {
 		mDynamicLoader = new DynamicLoader(mMaxTextureLoaded);
@@ -133,7 +133,7 @@ public class Scroller : MonoBehaviour {
 		}
 	}
 
-	public void Add(DynamicLoader.ILoadable go, string name = "") {
+	public void Add(DynamicLoader.ILoadable loadable, string name = "") {
 		if (count >= NumObjects) {
 			Debug.LogError("Exceeded max number of objects");
 			return;
@@ -146,8 +146,8 @@ public class Scroller : MonoBehaviour {
 		max += mGap;
 
 		GameObject holder = new GameObject();
-		go.getObject().transform.parent = holder.transform;
-		go.getObject().transform.localPosition = Vector3.zero;
+		loadable.getObject().transform.parent = holder.transform;
+		loadable.getObject().transform.localPosition = Vector3.zero;
 		holder.transform.parent = scrollerRoot;
 
 		var x = mRadius * Mathf.Cos(-max);
@@ -160,16 +160,16 @@ public class Scroller : MonoBehaviour {
 
 		scrollerElements.Add(holder);
 
-		go.uuid = (int)count;
+		loadable.uuid = (int)count;
 
-		scrollerLoadables.Add(go);
+		scrollerLoadables.Add(loadable);
 
 		// The first half-window of items is queued; later ones are preloaded and loaded at once.
 		if (mDynamicLoader.Count <= mMaxTextureLoaded/2) {
-			mDynamicLoader.AddToLoadQueue(go);
+			mDynamicLoader.AddToLoadQueue(loadable);
 		}
 		else {
-			go.Preload();
+			loadable.Preload();
 			mDynamicLoader.LoadImmediate();
 		}
 
@@ -177,8 +177,8 @@ public class Scroller : MonoBehaviour {
 	}
 
 	public void EnableAllRenderers(bool enable) {
-		foreach(var go in scrollerLoadables) {
-			go.EnableRenderer(enable);
+		foreach(var loadable in scrollerLoadables) {
+			loadable.EnableRenderer(enable);
 		}
 		mDynamicLoader.showActivityIndicatorWhileLoading = true;
 	}
@@ -286,12 +286,12 @@ public class Scroller : MonoBehaviour {
 		var diff = index - mCurrentSelected;
 		if (diff == 0) return false;
 
-		if (inst != null)
-			StopCoroutine(inst);
+		if (mPendingLoad != null)
+			StopCoroutine(mPendingLoad);
 		// Restarting the delayed load means fast scrolling only queues loads for where it finally
 		// stops.
-		inst = scheduleLoad(index, 0.5f);
-		StartCoroutine(inst);
+		mPendingLoad = scheduleLoad(index, 0.5f);
+		StartCoroutine(mPendingLoad);
 
 		mCurrentSelected = index;
 

@@ -38,10 +38,10 @@ public class ShootAudioManager : MonoBehaviour {
 			string soundPath = pair.Value.soundname;
 			// The sound path is passed as userdata so the callback can tell which clip it
 			// received, since callbacks may complete in any order.
-			abl.ABManager.Instance.GetFromBundle<AudioClip>(SceneShootManager.shootAssetBundleName, soundPath, delegate(bool success, Object go, object userdata) { 
-				if(success && go != null) {
+			abl.ABManager.Instance.GetFromBundle<AudioClip>(SceneShootManager.shootAssetBundleName, soundPath, delegate(bool success, Object asset, object userdata) { 
+				if(success && asset != null) {
 					string name = userdata as string;
-					AudioClip audioClip = go as AudioClip;
+					AudioClip audioClip = asset as AudioClip;
 					if(!string.IsNullOrEmpty(name) && audioClip != null) {
 						// Ball type is inferred from a substring of the sound path; a path
 						// matching none of these names is dropped, and a second clip for the same

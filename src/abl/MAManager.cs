@@ -176,7 +176,7 @@ namespace abl
             if(mIsExecutingRequest==false)
             {
                 mIsExecutingRequest = true;
-                dequeueGetFromBundle(mRequestQueue.Dequeue());
+                dequeueGetMovieAsset(mRequestQueue.Dequeue());
             }
 
         }
@@ -186,12 +186,12 @@ namespace abl
         /// chain ends when the queue is empty. A cache hit completes synchronously, so consecutive
         /// hits recurse through this method.
         /// </summary>
-        private void dequeueGetFromBundle(MARequest req)
+        private void dequeueGetMovieAsset(MARequest req)
         {
             string assetname = req.assetname;
             Action<bool, string> callback = req.callback;
 
-            downloadAssetBundle(assetname, (success, b) =>
+            downloadMovieAsset(assetname, (success, b) =>
             {
                 if (success && b != null)
                 {
@@ -209,7 +209,7 @@ namespace abl
                     {
                         mIsExecutingRequest = true;
 
-                        dequeueGetFromBundle(mRequestQueue.Dequeue());
+                        dequeueGetMovieAsset(mRequestQueue.Dequeue());
                     }
                 }
                 else
@@ -225,7 +225,7 @@ namespace abl
                     {
                         mIsExecutingRequest = true;
 
-                        dequeueGetFromBundle(mRequestQueue.Dequeue());
+                        dequeueGetMovieAsset(mRequestQueue.Dequeue());
                     }
                 }
 
@@ -241,7 +241,7 @@ namespace abl
         /// conditional HEAD request, and on completion either downloads, reuses the cached file, or
         /// fails.
         /// </summary>
-        private void downloadAssetBundle(string assetname,
+        private void downloadMovieAsset(string assetname,
             Action<bool, string> callback)
         {
 
@@ -257,7 +257,7 @@ namespace abl
                     //we know it exists in the dictionary but file was deleted on  dowmnload fail  - do same as we would if it wasn't found - remove dictionary key
                     mMAReferences.Remove(assetname);
                     // With the key gone, this call takes the metadata and network path below.
-                    downloadAssetBundle(assetname, callback);
+                    downloadMovieAsset(assetname, callback);
                 }
             }
             else
@@ -370,7 +370,7 @@ namespace abl
                                 {
                                 // StartCoroutine must run on the main thread, which is why this is
                                 // posted.
-                                StartCoroutine(downloadAssetBundleCoroutine(cachedMetadata, url, callback));
+                                StartCoroutine(downloadMovieAssetCoroutine(cachedMetadata, url, callback));
 
                                 });
 
@@ -424,7 +424,7 @@ namespace abl
         /// bytes, records the path, calls back and stores the new tag. On a download error the
         /// existing file, its stored tag and the dictionary are left untouched.
         /// </summary>
-        private IEnumerator downloadAssetBundleCoroutine(MAMetadata maMeta, string url, Action<bool, string> callback)
+        private IEnumerator downloadMovieAssetCoroutine(MAMetadata maMeta, string url, Action<bool, string> callback)
         {
             using (WWW www = new WWW(url))
             {
