@@ -70,9 +70,9 @@ public class DragToRotate: IInputClient {
 	void scroll(float dx )
 	{
 		offset = dx;
-		// offset is in radians and 57.29578 converts it to degrees, so an offset of 1 turns the
+		// offset is in radians and Mathf.Rad2Deg converts it to degrees, so an offset of 1 turns the
 		// object about 57°.
-		targetTransform.localEulerAngles = new Vector3 (0, 57.29578f * offset, 0);
+		targetTransform.localEulerAngles = new Vector3 (0, Mathf.Rad2Deg * offset, 0);
 	}
 		
 	protected override bool onDown(Vector2 pos) {

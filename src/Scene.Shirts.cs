@@ -152,11 +152,11 @@ public class SceneShirtsManager : IScene
 				// root object is checked in case it was destroyed before the callback ran.
 				if(null != realInfo && null != realInfo.gameObject) {
 						
-					GameObject shirt = Object.Instantiate(shirtmodel as GameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+					GameObject shirt = Object.Instantiate(shirtmodel as GameObject, Vector3.zero, Quaternion.identity) as GameObject;
 					shirt.name = realInfo.shirtname;
 					shirt.transform.parent = realInfo.gameObject.transform; 
 					shirt.transform.localScale = Vector3.one;
-					shirt.transform.localPosition = new Vector3(0, 0, 0);
+					shirt.transform.localPosition = Vector3.zero;
 					shirt.transform.localRotation = Quaternion.identity;
 
 					int loadIndex = 0;

@@ -115,14 +115,14 @@ public class SceneShootManager: IScene, ITrackableEventHandler, IVirtualButtonEv
 
 		ABManager.Instance.GetFromBundle<GameObject>(shootAssetBundleName, shootAssetRootName, delegate(bool success, Object go, object userdata) {
 			if(success && go != null) {
-				shootAssetRoot = Instantiate(go as GameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-				shootAssetRoot.name = "ShootEnvironmentContainer";
+				shootAssetRoot = Instantiate(go as GameObject, Vector3.zero, Quaternion.identity) as GameObject;
+				shootAssetRoot.name = shootAssetRootName;
 
 				if(shootAssetContainer != null)
 				{
 					shootAssetRoot.transform.parent = shootAssetContainer.transform;
 					shootAssetRoot.transform.localScale = Vector3.one;
-					shootAssetRoot.transform.localPosition = new Vector3(0,0,0);
+					shootAssetRoot.transform.localPosition = Vector3.zero;
 					shootAssetRoot.transform.localRotation = Quaternion.identity;
 				}
 				

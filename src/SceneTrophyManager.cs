@@ -67,7 +67,7 @@ public class SceneTrophyManager: IScene, ITrackableEventHandler
 		
 		// Hotspot JSON and trophy bundle load in parallel; each sets its flag and calls
 		// OnPostStart, which proceeds only once both are done.
-		Utils.ParseJSONFile(Path.Combine ("SceneData", "sceneTrophyData.json"), this, delegate(bool success, JSONNode root) {
+		Utils.ParseJSONFile(Path.Combine (UnityNativeInterop.sceneDataLocalDir, "sceneTrophyData.json"), this, delegate(bool success, JSONNode root) {
 			if(!success) {
 				// On a parse failure the hotspot flag never gets set and the scene never starts,
 				// so the load error is shown instead.
@@ -93,13 +93,13 @@ public class SceneTrophyManager: IScene, ITrackableEventHandler
 
 		ABManager.Instance.GetFromBundle<GameObject>(trophyAssetBundleName, trophyAssetRootName, delegate(bool success, Object go, object userdata) {
 			if(success && go != null) {
-				trophy = Instantiate(go as GameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+				trophy = Instantiate(go as GameObject, Vector3.zero, Quaternion.identity) as GameObject;
 				trophy.name = "trophy";
 				if(mObjectsParent != null)
 				{
 					trophy.transform.parent = mObjectsParent;
 					trophy.transform.localScale = Vector3.one;
-					trophy.transform.localPosition = new Vector3(0,0,0);
+					trophy.transform.localPosition = Vector3.zero;
 					trophy.transform.localRotation = Quaternion.identity;
 				}
 

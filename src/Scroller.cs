@@ -196,7 +196,7 @@ public class Scroller : MonoBehaviour {
 		mHighlightedCallback = onCompletion;
 
 		GameObject selected = GetCurrentSelected();
-		selected.transform.localPosition = new Vector3(0, 0, 0);
+		selected.transform.localPosition = Vector3.zero;
 
 		Hashtable moveParms = new Hashtable();
 		moveParms.Add("z", -0.2f);
@@ -229,7 +229,7 @@ public class Scroller : MonoBehaviour {
 		GameObject selected = GetCurrentSelected();
 
 		if (!animated) {
-			selected.transform.localPosition = new Vector3(0, 0, 0);
+			selected.transform.localPosition = Vector3.zero;
 			onDehighlightTransitionCompletion();
 		}
 		else {

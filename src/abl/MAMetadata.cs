@@ -23,7 +23,7 @@ namespace abl
         }
 
         public static string AssetDir = System.IO.Path.Combine(Application.persistentDataPath, "rgbsbsassets");
-        private static string mMetadataDir = System.IO.Path.Combine(Application.persistentDataPath, "rgbsbsassets");
+        private static string mMetadataDir = AssetDir;
         private static string mMetadataExt = ".txt";
 
         /// <summary>
