@@ -49,8 +49,7 @@ public class BallControl : MonoBehaviour {
 		// Linear growth: with maxScaleFactor 2 and maxDistance 5.5, z 2.75 gives 2.75 * (1 / 5.5)
 		// + 1 = 1.5 times the start scale.
 		float scaleOffset = z_pos * (differenceScale / maxDistance) + f_initialScale;
-		Vector3 v3 = v3_initialScale * scaleOffset;
-		transform.localScale = v3;
+		transform.localScale = v3_initialScale * scaleOffset;
 	}
 
 	//It is called from the game controller

@@ -28,8 +28,7 @@ public class BallScale : MonoBehaviour {
 			initialPosition.z, maxDistance);
 		// With maxScaleFactor 2 and maxDistance 6, z 3 gives 3 * (1 / 6) + 1 = 1.5.
 		float scaleOffset = z_pos * (differenceScale / maxDistance) + f_initialScale;
-		Vector3 v3 = v3_initialScale * scaleOffset;
-		transform.localScale = v3;
+		transform.localScale = v3_initialScale * scaleOffset;
 	}
 
 }

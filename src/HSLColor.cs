@@ -77,7 +77,6 @@ public struct HSLColor
  public Color ToRGBA() {
   
   float r,g,b;
-  float a = this.a;
   
   float lTemp1, lTemp2;
   

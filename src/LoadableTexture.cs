@@ -113,8 +113,6 @@ public class LoadableTexture : DynamicLoader.ILoadable {
 					mHasLocal = true;
 				}
 
-				mRamCache = new byte[www.bytes.Length];
-				System.Buffer.BlockCopy(www.bytes, 0, mRamCache, 0, www.bytes.Length);
 				mRamCache = www.bytes;
 				mTextureCache.publishRamSize(mRamCache.Length);
 

@@ -280,9 +280,8 @@ public class Scroller : MonoBehaviour {
 	}
 
 	bool onPreCurrentSelectedChange(float reference) {
-		var tmp = Mathf.RoundToInt(reference/mGap);
 		// Clamped because the gap slots beyond the last item hold nothing.
-		var index = Mathf.Clamp(tmp, 0, NumObjects-1);
+		var index = Mathf.Clamp(Mathf.RoundToInt(reference/mGap), 0, NumObjects-1);
 		var diff = index - mCurrentSelected;
 		if (diff == 0) return false;
 

@@ -26,9 +26,7 @@ public class TextureCache
 		
 		for (int i = 0; i < size; i++)
 		{
-			Texture2D tempTexture = new Texture2D(1024, 1024, TextureFormat.RGB24, true); 
-
-			mCache.Enqueue(tempTexture);
+			mCache.Enqueue(new Texture2D(1024, 1024, TextureFormat.RGB24, true));
 		}
 	}
 

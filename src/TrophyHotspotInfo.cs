@@ -24,7 +24,7 @@ public class TrophyHotspotInfo : MonoBehaviour {
 			return;
 		}
 		
-		string type = (string)root["type"];
+		string type = root["type"];
 		// Without a type, mConfig stays null and ShowContent does nothing.
 		if(type == null) {
 			return;
@@ -48,8 +48,8 @@ public class TrophyHotspotInfo : MonoBehaviour {
 		else if(type == "picture") {
 			string uri = UnityNativeInterop.pictureFolderInS3Bucket + "/" + (string)root["uri"];
 			string url = UnityNativeInterop.basePicUrl + (string)root["uri"];
-			string title = (string)root["title"];
-			string orientation = (string)root["orientation"];
+			string title = root["title"];
+			string orientation = root["orientation"];
 			
 			content.Add ("fullurl", (url != null) ? url : string.Empty);
 			content.Add ("uri", (uri != null) ? uri : string.Empty);
@@ -61,8 +61,8 @@ public class TrophyHotspotInfo : MonoBehaviour {
 		else if(type == "audio") {
 			string uri = UnityNativeInterop.audioFolderInS3Bucket + "/" + (string)root["uri"];
 			string url = UnityNativeInterop.baseAudioUrl + (string)root["uri"];
-			string header = (string)root["header"];
-			string body = (string)root["body"];
+			string header = root["header"];
+			string body = root["body"];
 			
 			content.Add ("fullurl", (url != null) ? url : string.Empty);
 			content.Add ("uri", (uri != null) ? uri : string.Empty);
@@ -72,8 +72,8 @@ public class TrophyHotspotInfo : MonoBehaviour {
 			content.Add ("body", (body != null) ? body : string.Empty);
 		}
 		else if(type == "fulltext") {
-			string header = (string)root["header"];
-			string body = (string)root["body"];
+			string header = root["header"];
+			string body = root["body"];
 			
 			// In fulltext the image is optional; the URL keys are added only when an uri is
 			// present.

@@ -191,12 +191,11 @@ namespace abl
             string assetname = req.assetname;
             Action<bool, string> callback = req.callback;
 
-            downloadMovieAsset(assetname, (success, b) =>
+            downloadMovieAsset(assetname, (success, localPath) =>
             {
-                if (success && b != null)
+                if (success && localPath != null)
                 {
-                    string strFullPath = b;
-                    strFullPath = "file://" + strFullPath;
+                    string strFullPath = "file://" + localPath;
 
                     callback(success && strFullPath != null, strFullPath);
 
